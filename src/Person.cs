@@ -1,0 +1,6 @@
+[System.Serializable]
+public class Person
+{
+    public string name;
+    public int likeValue;
+}
