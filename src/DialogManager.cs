@@ -178,9 +178,7 @@ public class DialogManager : MonoBehaviour
         var cells = dialogRows[_index].Split(',');
         // 生成点击提示
         GameObject click = Instantiate(clickTip, bgPanel);
-        // This moves the prefab's transform, not the new instance, so the position applies to tips
-        // spawned after this one.
-        clickTip.transform.position = position;
+        click.transform.position = position;
 
         click.GetComponent<Button>().onClick.AddListener(() => OnClickTipClick(int.Parse(cells[5]), click));
 
