@@ -138,7 +138,7 @@ public static class Program
         {
             screen.AppendLine($"视频: {video.url} " + (video.isPlaying ? "播放中" : "未播放"));
         }
-        foreach (var child in obj.transform.children.ToList())
+        foreach (var child in obj.transform.children)
         {
             Walk(child.gameObject, screen, buttons);
         }
