@@ -96,26 +96,21 @@ public class DialogManager : MonoBehaviour
 
     public void ReadText(TextAsset _textAsset)
     {
-        // Splitting on '\n' alone leaves a trailing '\r' on the last cell of each row when the
-        // script has CRLF endings, which is why the effect-target cell is stripped of line breaks
-        // before use.
-        dialogRows = _textAsset.text.Split('\n');
+        // Rows end in LF or CRLF; neither is kept in the last cell.
+        dialogRows = _textAsset.text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
     }
 
     /// <summary>
     /// Scans rows from 1, skipping the header row, for the first row whose id cell equals
-    /// dialogIndex. '#' and 'END' rows stop the scan; '&amp;' and '*' rows do not, so the scan
-    /// keeps going past them. Every row needs at least nine comma cells, or indexing cells[8]
-    /// throws.
+    /// dialogIndex, and stops at it. Every row needs at least nine comma cells, or indexing
+    /// cells[8] throws.
     /// </summary>
     public void ShowDialogRow()
     {
         for (int i = 1; i < dialogRows.Length; i++)
         {
             string[] cells = dialogRows[i].Split(',');
-            // This check runs on every scanned row, not just the matching one, so any earlier row
-            // with an empty portrait cell clears the portrait.
-            if (cells[3] == "")
+            if (cells[3] == "" && int.Parse(cells[1]) == dialogIndex)
             {
                 imageLiHui.sprite = null;
             }
@@ -151,6 +146,7 @@ public class DialogManager : MonoBehaviour
                 // Option rows are grouped: GenerateOption builds this row and every '&' row
                 // directly after it.
                 GenerateOption(i);
+                break;
             }
 
             else if (cells[0] == "*" && int.Parse(cells[1]) == dialogIndex)
@@ -160,6 +156,7 @@ public class DialogManager : MonoBehaviour
                 // Click tips are placed by the clickPosition field; the row itself gives no
                 // position.
                 GenerateClickTip(clickPosition, i);
+                break;
             }
 
             else if (cells[0] == "END" && int.Parse(cells[1]) == dialogIndex)

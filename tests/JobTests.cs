@@ -141,6 +141,7 @@ public class JobTests
         Assert.Equal("阿明", speaker.text);
         Program.Click("下一句");
         Assert.Equal("背景2", dialog.bg.sprite.name);
+        Assert.Equal("霖", dialog.imageLiHui.sprite.name);
     }
 
     [Fact]
@@ -177,6 +178,20 @@ public class JobTests
         AtClickTip();
         Program.Click("点击这里");
         Program.Click("下一句");
+        Assert.Equal(0, Engine.scene);
+    }
+
+    [Fact]
+    public void CrlfScriptEndingInALineBreakPlaysToItsEnd()
+    {
+        Program.Load(1);
+        var dialog = Component.FindObjectOfType<DialogManager>();
+        dialog.dialogDataFile = new TextAsset(dialog.dialogDataFile.text.Replace("\n", "\r\n") + "\r\n");
+        Program.Settle();
+        foreach (string label in "下一句 下一句 下一句 下一句 跟上去 下一句 点击这里 下一句".Split())
+        {
+            Program.Click(label);
+        }
         Assert.Equal(0, Engine.scene);
     }
 
